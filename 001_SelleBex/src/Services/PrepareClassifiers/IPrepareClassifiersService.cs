@@ -1,0 +1,10 @@
+namespace SelleBex.Services.PrepareClassifiers
+{
+    /// <summary>
+    /// Builds classifiers for a company using the given fold count.
+    /// </summary>
+    public interface IPrepareClassifiersService
+    {
+        void Call(string company, int numOfFolds, string classifiersPath);
+    }
+}
