@@ -4,11 +4,13 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using SelleBex.Models;
 using SelleBex.Services;
 using SelleBex.Services.Classification;
 using SelleBex.Services.PrepareClassifiers;
 using SelleBex.Services.PrepareData;
-using Swashbuckle.AspNetCore.Examples;
+using Microsoft.OpenApi;
+using Swashbuckle.AspNetCore.Filters;
 
 namespace SelleBex
 {
@@ -24,12 +26,14 @@ namespace SelleBex
 		// This method gets called by the runtime. Use this method to add services to the container.
 		public void ConfigureServices(IServiceCollection services)
 		{
-			services.AddMvc().SetCompatibilityVersion(CompatibilityVersion.Version_2_2);
+			services.AddMvc(options => options.EnableEndpointRouting = false)
+				.SetCompatibilityVersion(CompatibilityVersion.Version_2_2)
+				.AddNewtonsoftJson();
 
 			services.AddSwaggerGen(c =>
 			{
 				// Add documentation
-				c.SwaggerDoc("v1", new Swashbuckle.AspNetCore.Swagger.Info { Title = "WEB API", Version = "v1" });
+				c.SwaggerDoc("v1", new OpenApiInfo { Title = "WEB API", Version = "v1" });
 				
 				// Set the method comments path
 				var xmlPath = AppDomain.CurrentDomain.BaseDirectory + @"SelleBex.xml";
@@ -38,8 +42,9 @@ namespace SelleBex
 				c.IncludeXmlComments(xmlPath);
 
 				// For examples
-				c.OperationFilter<ExamplesOperationFilter>();
+				c.ExampleFilters();
 			});
+			services.AddSwaggerExamplesFromAssemblyOf<TrainTestExample>();
 
 			// Scoped registrations give each HTTP request its own instances; the services hold
 			// only a logger, so nothing is shared between requests.

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using SelleBex.Services;
 using Microsoft.ML;
-using Microsoft.ML.Core.Data;
 using SelleBex.Services.Classification;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Net.Http.Headers;
@@ -49,7 +48,7 @@ namespace SelleBex.Controllers
                 // A fixed seed makes any randomness in the context repeatable between requests.
                 var mlContext = new MLContext(seed: 0);
                 // The upload stream is never disposed here; Load reads the model fully from it.
-                var openedModel = mlContext.Model.Load(model.OpenReadStream());
+                var openedModel = mlContext.Model.Load(model.OpenReadStream(), out _);
 
                 var openedDataset = dataset.OpenReadStream();
 

@@ -4,7 +4,7 @@ using SelleBex.Services.PrepareClassifiers;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
-using Swashbuckle.AspNetCore.Examples;
+using Swashbuckle.AspNetCore.Filters;
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -100,8 +100,8 @@ namespace SelleBex.Controllers
                 return StatusCode(201, $"Classification dataset for the company: {company} was successfully created.");
             }
 
-            // The file names listed here match the PathConstants inputs, except manufacture.csv.
-            return StatusCode(404, "Unsuccessful. Check if the company folder exists and is filled with the following datasets: material.csv,stock_price.csv,stock_load.csv,manufacture.csv,slozitost.csv.");
+            // The file names listed here match the PathConstants inputs.
+            return StatusCode(404, "Unsuccessful. Check if the company folder exists and is filled with the following datasets: material.csv,stock_price.csv,stock_load.csv,manufacture_command.csv,slozitost.csv.");
         }
 
         /// <summary>

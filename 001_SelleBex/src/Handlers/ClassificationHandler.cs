@@ -1,6 +1,5 @@
 using System.IO;
 using Microsoft.ML;
-using Microsoft.ML.Core.Data;
 
 namespace SelleBex.Handlers
 {
@@ -26,7 +25,7 @@ namespace SelleBex.Handlers
             using (FileStream fileStream =
                 new FileStream(modelPath, FileMode.Create, FileAccess.Write, FileShare.Write))
             {
-                mlContext.Model.Save(model, fileStream);
+                mlContext.Model.Save(model, null, fileStream);
             }
         }
 
@@ -38,7 +37,7 @@ namespace SelleBex.Handlers
             using (FileStream stream =
                 new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                model = mlContext.Model.Load(stream);
+                model = mlContext.Model.Load(stream, out _);
             }
 
             return model;

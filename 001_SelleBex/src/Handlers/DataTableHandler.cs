@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using SelleBex.Models;
 
@@ -32,16 +33,8 @@ namespace SelleBex.Handlers
                 var newRow = dt.NewRow();
                 for (var col = 0; col < cols; col++)
                 {
-                    // Numeric-looking fields are stored as double, so a reader that casts these
-                    // cells to string fails for them.
-                    if (double.TryParse(arr[row][col], out var value))
-                    {
-                        newRow[col] = value;
-                    }
-                    else
-                    {
-                        newRow[col] = arr[row][col];
-                    }
+                    // Every field is stored as the text read, so readers cast each cell to string.
+                    newRow[col] = arr[row][col];
                 }
                 dt.Rows.Add(newRow);
             }
@@ -89,8 +82,9 @@ namespace SelleBex.Handlers
                         if (value.Length != 0)
                         {
                             // Any value that parses as a date, in the current culture, is replaced
-                            // by its Unix seconds.
-                            if (DateTime.TryParse(value, out var tempDate))
+                            // by its Unix seconds; numbers are kept as they are.
+                            if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                                && DateTime.TryParse(value, out var tempDate))
                             {
                                 var seconds = UnixTimestamp.FromDateTime(tempDate).SecondsSinceEpoch;
                                 value = $"{seconds}";

@@ -55,9 +55,8 @@ namespace SelleBex.Handlers
 
             for (var i = 0; i < table.Rows.Count; i++)
             {
-                // The string casts require each cell to have been stored as text; ArrayToDataTable
-                // stores numeric fields as double, so such a cell makes the cast throw
-                // InvalidCastException. Parsing uses the invariant culture, so the decimal
+                // The string casts require each cell to have been stored as text, as
+                // ArrayToDataTable stores it. Parsing uses the invariant culture, so the decimal
                 // separator is always a dot.
                 var x = new Manufacture
                 {

@@ -22,8 +22,9 @@ namespace GarroRia.Controllers
 
         public PrepareDataControllerTest()
         {
-            // An unconfigured IConfiguration mock returns null for any value it is asked for.
-            Mock<IConfiguration> configuration = new Mock<IConfiguration>();
+            // An unconfigured IConfiguration mock returns null for any value it is asked for; its
+            // sections are mocks too, as GetConnectionString reads the ConnectionStrings section.
+            Mock<IConfiguration> configuration = new Mock<IConfiguration> {DefaultValue = DefaultValue.Mock};
             Mock<ILogger<PrepareDataController>> logger =
                 new Mock<ILogger<PrepareDataController>>();
             _importDatasetsService = new Mock<IImportDatasetsService>();

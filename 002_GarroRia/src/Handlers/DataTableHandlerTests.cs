@@ -54,5 +54,20 @@ namespace GarroRia.Handlers
 
             File.Delete(DtPath);
         }
+
+        [Fact]
+        public void DataTableToFileKeepsNumbersAndConvertsDatesTest()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("amount", typeof(string));
+            dt.Columns.Add("date", typeof(DateTime));
+            dt.Rows.Add("2.5", new DateTime(2015, 1, 1));
+
+            _dataTableHandler.DataTableToFile(dt, DtPath, true, ",");
+
+            // A number that also parses as a date stays a number; a date becomes Unix seconds.
+            Assert.Equal("\"2.5\",\"1420070400\"", File.ReadAllLines(DtPath)[1]);
+            File.Delete(DtPath);
+        }
     }
 }

@@ -1,5 +1,5 @@
 using SelleBex.Models;
-using Microsoft.ML.Core.Data;
+using Microsoft.ML;
 using System.Collections.Generic;
 using System.IO;
 
