@@ -3,6 +3,8 @@ using System.IO;
 using SelleBex.Controllers;
 using SelleBex.Services;
 using SelleBex.Services.PrepareClassifiers;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Moq;
 using Newtonsoft.Json.Linq;
@@ -127,6 +129,23 @@ namespace GarroRia.Controllers
             // The folds value "2" is expected as an integer, and the output folder differs from
             // the one the clean-up step uses.
             _prepareClassifiersService.Verify(a => a.Call(companyPath,2,"Resources/Classifiers/"));
+        }
+
+        [Fact]
+        public void DownloadTest()
+        {
+            JObject json = JObject.Parse(@"{""company"":""str"",""num_of_folds"":""2""}");
+            Directory.CreateDirectory("Resources/CreatedClassifiers");
+            File.WriteAllBytes("Resources/CreatedClassifiers/str2.zip", new byte[] {1, 2});
+            _classifiersController.ControllerContext = new ControllerContext {HttpContext = new DefaultHttpContext()};
+
+            var result = Assert.IsType<FileContentResult>(_classifiersController.Download(json));
+            Assert.Equal("Classifiers.zip", result.FileDownloadName);
+            Assert.Equal(new byte[] {1, 2}, result.FileContents);
+
+            // Another body names no zip.
+            File.Delete("Resources/CreatedClassifiers/str2.zip");
+            Assert.Equal(406, Assert.IsType<ObjectResult>(_classifiersController.Download(json)).StatusCode);
         }
 
         [Fact]

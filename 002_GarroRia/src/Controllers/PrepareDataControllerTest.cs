@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Mvc;
 using SelleBex.Controllers;
 using SelleBex.Services;
 using SelleBex.Services.PrepareData;
@@ -43,6 +46,24 @@ namespace GarroRia.Controllers
             _controller.Clean(ExampleString);
             // The same string passed to Clean is expected to reach RemoveHelpFiles unchanged.
             _clean.Verify(a => a.RemoveHelpFiles(ExampleString));
+        }
+
+        [Fact]
+        public void ImportPrepareCleanTest()
+        {
+            // The real services, with the API's settings and the SQL Server stand-in running.
+            var configuration = new ConfigurationBuilder().AddJsonFile("appsettings.json").Build();
+            var path = Directory.CreateDirectory("Resources/Datasets/company-1").FullName;
+            var controller = new PrepareDataController(configuration, new Mock<ILogger<PrepareDataController>>().Object,
+                new ImportDatasetsService(new Mock<ILogger<ImportDatasetsService>>().Object),
+                new PrepareClassificationDatasetService(new Mock<ILogger<PrepareClassificationDatasetService>>().Object),
+                new CleanService(new Mock<ILogger<CleanService>>().Object));
+
+            var result = Assert.IsType<ObjectResult>(controller.ImportPrepareClean("company-1"));
+
+            Assert.Equal(201, result.StatusCode);
+            Assert.Equal(new[] {"manufacture_command_ex.csv"}, Directory.GetFiles(path).Select(Path.GetFileName));
+            Directory.Delete(path, true);
         }
 
         [Fact]
