@@ -25,6 +25,12 @@ namespace SelleBex.Controllers
 
         private readonly ILogger<PrepareClassifiersController> _logger;
 
+        /// <summary>
+        /// Resources/Classifiers/ is the working folder of every request, so the requests that
+        /// write, zip and empty it take this lock one at a time.
+        /// </summary>
+        private static readonly object ClassifiersLock = new object();
+
         private const string ClassifiersResultName = "Classifiers.zip";
         private const string Zip = ".zip";
         private const string ContentType = "application/zip";
@@ -69,33 +75,36 @@ namespace SelleBex.Controllers
                 // Resources/Datasets/.
                 var path = CombineWithinBase("Resources/Datasets/", company);
 
-                _prepareTrainTestDatasetService.Prepare(start_year_train, end_year_train, start_year_test,
-                    end_year_test, path);
+                lock (ClassifiersLock)
+                {
+                    _prepareTrainTestDatasetService.Prepare(start_year_train, end_year_train, start_year_test,
+                        end_year_test, path);
 
-                // All requests share Resources/Classifiers/ as their working folder, so two
-                // overlapping requests would mix their outputs.
-                _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
+                    // Resources/Classifiers/ is shared by all requests, so the lock keeps the sets,
+                    // the training, the zip and the cleanup of overlapping requests apart.
+                    _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
 
 
-                // The archive name is built from the request values, so the same body always maps
-                // to the same zip.
-                var unique = CreateUniqueName(data);
+                    // The archive name is built from the request values, so the same body always maps
+                    // to the same zip.
+                    var unique = CreateUniqueName(data);
 
-                var resultsPath =
-                    CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
+                    var resultsPath =
+                        CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
 
-                // CreateFromDirectory throws if the target exists, so any older archive is removed
-                // first.
-                _clean.RemoveFileIfExists(resultsPath);
+                    // CreateFromDirectory throws if the target exists, so any older archive is removed
+                    // first.
+                    _clean.RemoveFileIfExists(resultsPath);
 
-                ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
+                    ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
 
-                // The working folder is emptied only after zipping, because the archive is read
-                // from it.
-                _clean.RemoveClassifiers("Resources/Classifiers/");
+                    // The working folder is emptied only after zipping, because the archive is read
+                    // from it.
+                    _clean.RemoveClassifiers("Resources/Classifiers/");
 
-                _clean.RemoveFileIfExists(Path.Combine(path, "trainDataset.csv"));
-                _clean.RemoveFileIfExists(Path.Combine(path, "testDataset.csv"));
+                    _clean.RemoveFileIfExists(Path.Combine(path, "trainDataset.csv"));
+                    _clean.RemoveFileIfExists(Path.Combine(path, "testDataset.csv"));
+                }
 
                 return Ok("Classifiers were successfully saved.");
             }
@@ -204,22 +213,25 @@ namespace SelleBex.Controllers
                 var path = CombineWithinBase("Resources/Datasets/", company);
                 var num_of_folds = (int) data.GetValue(NumOfFolds);
 
-                _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
+                lock (ClassifiersLock)
+                {
+                    _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
 
 
-                // The year fields are missing from this request's example, so they read as null,
-                // and null strings add nothing to the concatenation; the name then depends only on
-                // company and folds.
-                var unique = CreateUniqueName(data);
+                    // The year fields are missing from this request's example, so they read as null,
+                    // and null strings add nothing to the concatenation; the name then depends only on
+                    // company and folds.
+                    var unique = CreateUniqueName(data);
 
-                var resultsPath =
-                    CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
+                    var resultsPath =
+                        CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
 
-                _clean.RemoveFileIfExists(resultsPath);
+                    _clean.RemoveFileIfExists(resultsPath);
 
-                ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
+                    ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
 
-                _clean.RemoveClassifiers("Resources/Classifiers/");
+                    _clean.RemoveClassifiers("Resources/Classifiers/");
+                }
 
                 return StatusCode(201, "Classifiers were successfully saved.");
             }

@@ -50,9 +50,10 @@ namespace SelleBex.Controllers
                 // If no connection string is configured under this company name,
                 // GetConnectionString returns null, and that null is passed on to Import.
                 _importDatasetsService.Import(_configuration.GetConnectionString(company), company);
-                // The Python 3 path comes from configuration. The boolean result is ignored here,
-                // so a false return still goes on to cleanup and reports 201.
-                _prepareClassificationDatasetService.PrepareData(company, _configuration.GetValue<string>(PythonPathKey));
+                // The Python 3 path comes from configuration. A false return keeps the help files
+                // and answers 404, as the Prepare action does.
+                if (!_prepareClassificationDatasetService.PrepareData(company, _configuration.GetValue<string>(PythonPathKey)))
+                    return StatusCode(404, $"Unsuccessful. File manufacture_command_ex.csv for the company: {company} was not created.");
                 _clean.RemoveHelpFiles(company);
                 return StatusCode(201,$"File manufacture_command_ex.csv for the company: {company} was successfully created.");
             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using SelleBex.Controllers;
 using SelleBex.Services;
 using SelleBex.Services.PrepareClassifiers;
@@ -129,6 +130,29 @@ namespace GarroRia.Controllers
             // The folds value "2" is expected as an integer, and the output folder differs from
             // the one the clean-up step uses.
             _prepareClassifiersService.Verify(a => a.Call(companyPath,2,"Resources/Classifiers/"));
+        }
+
+        [Fact]
+        public void ClassifiersOneAtATimeTest()
+        {
+            // Every request trains in Resources/Classifiers/, so a second one waits for the first.
+            var running = 0;
+            var overlapped = false;
+            _prepareClassifiersService.Setup(a => a.Call(It.IsAny<string>(), It.IsAny<int>(), It.IsAny<string>()))
+                .Callback(() =>
+                {
+                    overlapped |= Interlocked.Increment(ref running) > 1;
+                    Thread.Sleep(500);
+                    Interlocked.Decrement(ref running);
+                });
+            JObject json = JObject.Parse(@"{""company"":""str"",""num_of_folds"":""2""}");
+
+            var other = new Thread(() => _classifiersController.PrepareClassifiers(json));
+            other.Start();
+            _classifiersController.PrepareClassifiers(json);
+            other.Join();
+
+            Assert.False(overlapped);
         }
 
         [Fact]

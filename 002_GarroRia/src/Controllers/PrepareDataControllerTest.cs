@@ -67,6 +67,16 @@ namespace GarroRia.Controllers
         }
 
         [Fact]
+        public void ImportPrepareCleanKeepsHelpFilesWhenPrepareFailsTest()
+        {
+            // The prepare mock answers false.
+            var result = Assert.IsType<ObjectResult>(_controller.ImportPrepareClean(ExampleString));
+
+            Assert.Equal(404, result.StatusCode);
+            _clean.Verify(a => a.RemoveHelpFiles(It.IsAny<string>()), Times.Never);
+        }
+
+        [Fact]
         public void ImportTest()
         {
             _controller.Import(ExampleString);

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using SelleBex.Handlers;
 using Xunit;
 
@@ -50,7 +51,8 @@ namespace GarroRia.Handlers
             Assert.Equal(dt.Rows[0][0].ToString(), dt2.Rows[0][0].ToString());
             // The embedded comma in "sth, sth" must come back as one field after the round trip.
             Assert.Equal(dt.Rows[0][1].ToString(), dt2.Rows[0][1].ToString());
-            Assert.Equal(dt.Columns.ToString(), dt2.Columns.ToString());
+            Assert.Equal(dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName),
+                dt2.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 
             File.Delete(DtPath);
         }

@@ -57,6 +57,9 @@ namespace GarroRia.Services
             // 150 times the stock 60, 90, 120, 150 and 180 days after the end: 8 + 4 * 6.
             Assert.Equal("4800", rows[1]["cost_sin_2_6"]);
 
+            // The script fails on a CSV without its columns; the older output is no success.
+            File.WriteAllLines(Path.Combine(path, "stock_price.csv"), new[] {"id,cost", "B,100"});
+            Assert.False(service.PrepareData(Company, "python3"));
             File.Delete(Path.Combine(path, "stock_price.csv"));
             Assert.False(service.PrepareData(Company, "python3"));
             Directory.Delete(path, true);

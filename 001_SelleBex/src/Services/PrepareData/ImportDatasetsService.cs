@@ -49,14 +49,14 @@ namespace SelleBex.Services.PrepareData
 
 		/// <summary>
 		/// Writes five CSVs with headers and comma separators into the company folder. An exception
-		/// from any query leaves the connection open and earlier files already written.
+		/// from any query leaves earlier files already written; the connection is disposed.
 		/// </summary>
 		public void Import(string connectionString, string company)
 		{
 			_logger.LogInformation("Starting importing datasets.");
 			var path = CompanyFolder(company);
 			var dataTableHandler = new DataTableHandler();
-			var conn = new SqlConnection(connectionString);
+			using var conn = new SqlConnection(connectionString);
 			conn.Open();
 			_logger.LogInformation("Connected to db.");
 			dataTableHandler.DataTableToFile(ExecuteQuery(StockLoadSelect, conn),
@@ -74,7 +74,7 @@ namespace SelleBex.Services.PrepareData
             materialDataTable.Columns["id1"].ColumnName = "id";
 			dataTableHandler.DataTableToFile(materialDataTable, Path.Combine(path, "material.csv"), true, ",");
 			_logger.LogInformation("Datasets imported.");
-			// Close is reached only when every query and file write has succeeded.
+			// On an error path the using declaration closes the connection instead.
 			if (conn.State == ConnectionState.Open) conn.Close();
 			_logger.LogInformation("Disconnected from db.");
 		}

@@ -25,8 +25,8 @@ namespace SelleBex.Services.PrepareData
         }
 
         /// <summary>
-        /// Returns false without running Python when any of the five imported CSVs is missing;
-        /// returns true once the script exits, whatever it wrote to stderr.
+        /// Returns false without running Python when any of the five imported CSVs is missing, and
+        /// false when the script exits with a nonzero status; returns true once it succeeds.
         /// </summary>
         public bool PrepareData(string company, string pythonPath)
         {
@@ -47,18 +47,23 @@ namespace SelleBex.Services.PrepareData
             _logger.LogInformation("Calling prepare_data.py for company " + company);
             string errors;
             string output;
+            int? exitCode;
             using (var process = Process.Start(processInfo))
             {
-                // Reading stderr fully before stdout can block if the script fills the stdout pipe
-                // buffer while stderr is still open.
+                // stdout is read in the background while stderr is read here, so a full pipe on
+                // either side cannot block the script.
+                var outputTask = process?.StandardOutput.ReadToEndAsync();
                 errors = process?.StandardError.ReadToEnd();
-                output = process?.StandardOutput.ReadToEnd();
+                output = outputTask?.Result;
+                process?.WaitForExit();
+                exitCode = process?.ExitCode;
             }
 
             _logger.LogInformation(errors);
             _logger.LogInformation(output);
-            // Runs regardless of the script's exit status; if manufacture_command_ex.csv was not
-            // produced, reading it fails here.
+            // A failed script leaves no new manufacture_command_ex.csv, only an older one, if any.
+            if (exitCode != 0)
+                return false;
             PrepareFinalDataset(company);
             return true;
         }
