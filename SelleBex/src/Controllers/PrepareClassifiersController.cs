@@ -1,3 +1,4 @@
+using SelleBex.Constants;
 using SelleBex.Models;
 using SelleBex.Services;
 using SelleBex.Services.PrepareClassifiers;
@@ -73,7 +74,7 @@ namespace SelleBex.Controllers
                 var num_of_folds = (int) data.GetValue(NumOfFolds);
                 // The company name is checked so that the dataset path cannot leave
                 // Resources/Datasets/.
-                var path = CombineWithinBase("Resources/Datasets/", company);
+                var path = CombineWithinBase(PathConstants.Datasets, company);
 
                 lock (ClassifiersLock)
                 {
@@ -82,7 +83,7 @@ namespace SelleBex.Controllers
 
                     // Resources/Classifiers/ is shared by all requests, so the lock keeps the sets,
                     // the training, the zip and the cleanup of overlapping requests apart.
-                    _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
+                    _prepareClassifiersService.Call(path, num_of_folds, PathConstants.Classifiers);
 
 
                     // The archive name is built from the request values, so the same body always maps
@@ -90,20 +91,20 @@ namespace SelleBex.Controllers
                     var unique = CreateUniqueName(data);
 
                     var resultsPath =
-                        CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
+                        CombineWithinBase(PathConstants.Models, unique + Zip);
 
                     // CreateFromDirectory throws if the target exists, so any older archive is removed
                     // first.
                     _clean.RemoveFileIfExists(resultsPath);
 
-                    ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
+                    ZipFile.CreateFromDirectory(PathConstants.Classifiers, resultsPath);
 
                     // The working folder is emptied only after zipping, because the archive is read
                     // from it.
-                    _clean.RemoveClassifiers("Resources/Classifiers/");
+                    _clean.RemoveClassifiers(PathConstants.Classifiers);
 
-                    _clean.RemoveFileIfExists(Path.Combine(path, "trainDataset.csv"));
-                    _clean.RemoveFileIfExists(Path.Combine(path, "testDataset.csv"));
+                    _clean.RemoveFileIfExists(Path.Combine(path, PathConstants.TrainDataset));
+                    _clean.RemoveFileIfExists(Path.Combine(path, PathConstants.TestDataset));
                 }
 
                 return Ok("Classifiers were successfully saved.");
@@ -132,7 +133,7 @@ namespace SelleBex.Controllers
                 var unique = CreateUniqueName(data);
 
                 var resultsPath =
-                    CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
+                    CombineWithinBase(PathConstants.Models, unique + Zip);
 
                 _clean.RemoveFileIfExists(resultsPath);
 
@@ -156,7 +157,7 @@ namespace SelleBex.Controllers
             try
             {
                 // This deletes every archive, including ones created for other companies.
-                _clean.RemoveAllFiles("Resources/CreatedClassifiers/");
+                _clean.RemoveAllFiles(PathConstants.Models);
 
                 return Ok();
             }
@@ -183,7 +184,7 @@ namespace SelleBex.Controllers
                 var start_year_test = (int) data.GetValue(StartYearTest);
                 var end_year_test = (int) data.GetValue(EndYearTest);
                 var company = (string) data.GetValue(Company);
-                var path = CombineWithinBase("Resources/Datasets/", company);
+                var path = CombineWithinBase(PathConstants.Datasets, company);
 
                 _prepareTrainTestDatasetService.Prepare(start_year_train, end_year_train, start_year_test,
                     end_year_test, path);
@@ -210,12 +211,12 @@ namespace SelleBex.Controllers
             try
             {
                 var company = (string) data.GetValue(Company);
-                var path = CombineWithinBase("Resources/Datasets/", company);
+                var path = CombineWithinBase(PathConstants.Datasets, company);
                 var num_of_folds = (int) data.GetValue(NumOfFolds);
 
                 lock (ClassifiersLock)
                 {
-                    _prepareClassifiersService.Call(path, num_of_folds, "Resources/Classifiers/");
+                    _prepareClassifiersService.Call(path, num_of_folds, PathConstants.Classifiers);
 
 
                     // The year fields are missing from this request's example, so they read as null,
@@ -224,13 +225,13 @@ namespace SelleBex.Controllers
                     var unique = CreateUniqueName(data);
 
                     var resultsPath =
-                        CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip);
+                        CombineWithinBase(PathConstants.Models, unique + Zip);
 
                     _clean.RemoveFileIfExists(resultsPath);
 
-                    ZipFile.CreateFromDirectory("Resources/Classifiers/", resultsPath);
+                    ZipFile.CreateFromDirectory(PathConstants.Classifiers, resultsPath);
 
-                    _clean.RemoveClassifiers("Resources/Classifiers/");
+                    _clean.RemoveClassifiers(PathConstants.Classifiers);
                 }
 
                 return StatusCode(201, "Classifiers were successfully saved.");
@@ -263,7 +264,7 @@ namespace SelleBex.Controllers
 
                 var result =
                     new FileContentResult(
-                        System.IO.File.ReadAllBytes(CombineWithinBase("Resources/CreatedClassifiers/", unique + Zip)),
+                        System.IO.File.ReadAllBytes(CombineWithinBase(PathConstants.Models, unique + Zip)),
                         ContentType)
                     {
                         FileDownloadName = ClassifiersResultName

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Extensions.Logging;
+using SelleBex.Constants;
 
 namespace SelleBex.Services
 {
@@ -31,8 +32,8 @@ namespace SelleBex.Services
 			foreach (var file in directory.EnumerateFiles())
 			{
 				var fileName = file.Name;
-				if (fileName.Equals(EmptyFile) || fileName.Equals("manufacture_command_ex.csv")
-                                               || fileName.Equals("trainDataset.csv") || fileName.Equals("testDataset.csv"))
+				if (fileName.Equals(EmptyFile) || fileName.Equals(PathConstants.ManufactureCommandEx)
+                                               || fileName.Equals(PathConstants.TrainDataset) || fileName.Equals(PathConstants.TestDataset))
                     continue;
 				file.Delete();
 				_logger.LogInformation($@"File {fileName} was deleted.");
@@ -47,11 +48,11 @@ namespace SelleBex.Services
 		/// </summary>
 		private static string CompanyFolder(string company)
 		{
-			var basePath = Path.GetFullPath("Resources/Datasets/");
+			var basePath = Path.GetFullPath(PathConstants.Datasets);
 			var folder = Path.GetFullPath(Path.Combine(basePath, company));
 			if (!folder.StartsWith(basePath, StringComparison.Ordinal))
 				throw new ArgumentException("Invalid company name.", nameof(company));
-			return Path.Combine("Resources/Datasets/", company);
+			return Path.Combine(PathConstants.Datasets, company);
 		}
 
 		/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using SelleBex.Constants;
 using SelleBex.Handlers;
 using Microsoft.Extensions.Logging;
 
@@ -60,19 +61,19 @@ namespace SelleBex.Services.PrepareData
 			conn.Open();
 			_logger.LogInformation("Connected to db.");
 			dataTableHandler.DataTableToFile(ExecuteQuery(StockLoadSelect, conn),
-				Path.Combine(path, "stock_load.csv"), true, ",");
+				Path.Combine(path, PathConstants.StockLoad), true, ",");
 			dataTableHandler.DataTableToFile(ExecuteQuery(StockPriceSelect, conn),
-				Path.Combine(path, "stock_price.csv"), true, ",");
+				Path.Combine(path, PathConstants.StockPrice), true, ",");
 			dataTableHandler.DataTableToFile(ExecuteQuery(SlozitostSelect, conn),
-				Path.Combine(path, "slozitost.csv"), true, ",");
+				Path.Combine(path, PathConstants.Slozitost), true, ",");
 			dataTableHandler.DataTableToFile(ExecuteQuery(ManufactureSelect, conn),
-				Path.Combine(path, "manufacture_command.csv"), true, ",");
+				Path.Combine(path, PathConstants.ManufactureCommand), true, ",");
 			// The query selects TabKvazby.ID and a column aliased "id"; the adapter renames the
 			// second to "id1" to avoid the clash, and it is renamed back here so material.csv
 			// carries the item number as "id".
 			var materialDataTable = ExecuteQuery(MaterialSelect, conn);
             materialDataTable.Columns["id1"].ColumnName = "id";
-			dataTableHandler.DataTableToFile(materialDataTable, Path.Combine(path, "material.csv"), true, ",");
+			dataTableHandler.DataTableToFile(materialDataTable, Path.Combine(path, PathConstants.Material), true, ",");
 			_logger.LogInformation("Datasets imported.");
 			// On an error path the using declaration closes the connection instead.
 			if (conn.State == ConnectionState.Open) conn.Close();
@@ -86,11 +87,11 @@ namespace SelleBex.Services.PrepareData
 		/// </summary>
 		private static string CompanyFolder(string company)
 		{
-			var basePath = Path.GetFullPath("Resources/Datasets/");
+			var basePath = Path.GetFullPath(PathConstants.Datasets);
 			var folder = Path.GetFullPath(Path.Combine(basePath, company));
 			if (!folder.StartsWith(basePath, StringComparison.Ordinal))
 				throw new ArgumentException("Invalid company name.", nameof(company));
-			return Path.Combine("Resources/Datasets/", company);
+			return Path.Combine(PathConstants.Datasets, company);
 		}
 
 		/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using SelleBex.Constants;
 using SelleBex.Handlers;
 using Microsoft.Extensions.Logging;
 
@@ -80,7 +81,7 @@ namespace SelleBex.Services.PrepareData
         {
             // Resources/Datasets/company-1/manufacture_command_ex.csv
             var manufactureCommandExCsv = Path.Combine(CompanyFolder(company),
-                "manufacture_command_ex.csv");
+                PathConstants.ManufactureCommandEx);
             var csvHandler = new CsvHandler();
             var tempManufactureCommandEx = csvHandler.CsvToDataTable(manufactureCommandExCsv);
 
@@ -149,11 +150,11 @@ namespace SelleBex.Services.PrepareData
         /// </summary>
         private static string CompanyFolder(string company)
         {
-            var basePath = Path.GetFullPath("Resources/Datasets/");
+            var basePath = Path.GetFullPath(PathConstants.Datasets);
             var folder = Path.GetFullPath(Path.Combine(basePath, company));
             if (!folder.StartsWith(basePath, StringComparison.Ordinal))
                 throw new ArgumentException("Invalid company name.", nameof(company));
-            return Path.Combine("Resources/Datasets/", company);
+            return Path.Combine(PathConstants.Datasets, company);
         }
 
         /// <summary>
@@ -162,11 +163,11 @@ namespace SelleBex.Services.PrepareData
         /// </summary>
         private bool CheckFilesForPreparation(string path)
         {
-            var material = Path.Combine(path, "material.csv");
-            var slozitost = Path.Combine(path, "slozitost.csv");
-            var manufactureCommand = Path.Combine(path, "manufacture_command.csv");
-            var stockLoad = Path.Combine(path, "stock_load.csv");
-            var stockPrice = Path.Combine(path, "stock_price.csv");
+            var material = Path.Combine(path, PathConstants.Material);
+            var slozitost = Path.Combine(path, PathConstants.Slozitost);
+            var manufactureCommand = Path.Combine(path, PathConstants.ManufactureCommand);
+            var stockLoad = Path.Combine(path, PathConstants.StockLoad);
+            var stockPrice = Path.Combine(path, PathConstants.StockPrice);
             if (!File.Exists(material))
                 return false;
             if (!File.Exists(slozitost))
