@@ -88,52 +88,52 @@ namespace SelleBex.Services.PrepareData
             // All columns are typed as string so values are copied as read from the CSV without
             // conversion.
             var finalManufactureCommandEx = new DataTable();
-            finalManufactureCommandEx.Columns.Add("index", typeof(string));
-            finalManufactureCommandEx.Columns.Add("command_price", typeof(string));
-            finalManufactureCommandEx.Columns.Add("start_month", typeof(string));
-            finalManufactureCommandEx.Columns.Add("nrow_TAC", typeof(string));
-            finalManufactureCommandEx.Columns.Add("sum_TAC", typeof(string));
-            finalManufactureCommandEx.Columns.Add("material_sum", typeof(string));
-            finalManufactureCommandEx.Columns.Add("material_nrow", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_pieces_order_count", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_pieces_order_mean", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_pieces_order_max", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_pieces_order_min", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_depth", typeof(string));
-            finalManufactureCommandEx.Columns.Add("parent_count", typeof(string));
-            finalManufactureCommandEx.Columns.Add("end_stock_price", typeof(string));
-            finalManufactureCommandEx.Columns.Add("actual_cost", typeof(string));
-            finalManufactureCommandEx.Columns.Add("ongoing_same_pieces", typeof(string));
-            finalManufactureCommandEx.Columns.Add("ongoing_same_command", typeof(string));
-            finalManufactureCommandEx.Columns.Add("ongoing_all_command", typeof(string));
-            finalManufactureCommandEx.Columns.Add("ongoing_all_pieces", typeof(string));
-            finalManufactureCommandEx.Columns.Add("cost_sin_2_6", typeof(string));
-            finalManufactureCommandEx.Columns.Add("start_date", typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.Index, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.CommandPrice, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.StartMonth, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.NrowTac, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.SumTac, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.MaterialSum, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.MaterialNrow, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentPiecesOrderCount, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentPiecesOrderMean, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentPiecesOrderMax, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentPiecesOrderMin, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentDepth, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ParentCount, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.EndStockPrice, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.ActualCost, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.OngoingSamePieces, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.OngoingSameCommand, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.OngoingAllCommand, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.OngoingAllPieces, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.CostSin26, typeof(string));
+            finalManufactureCommandEx.Columns.Add(ManufactureAttributes.StartDate, typeof(string));
 
             for (var i = 0; i < tempManufactureCommandEx.Rows.Count; i++)
             {
                 finalManufactureCommandEx.Rows.Add(
-                    tempManufactureCommandEx.Rows[i]["index"],
-                    tempManufactureCommandEx.Rows[i]["command_price"],
-                    tempManufactureCommandEx.Rows[i]["start_month"],
-                    tempManufactureCommandEx.Rows[i]["nrow_TAC"],
-                    tempManufactureCommandEx.Rows[i]["sum_TAC"],
-                    tempManufactureCommandEx.Rows[i]["material_sum"],
-                    tempManufactureCommandEx.Rows[i]["material_nrow"],
-                    tempManufactureCommandEx.Rows[i]["parent_pieces_order_count"],
-                    tempManufactureCommandEx.Rows[i]["parent_pieces_order_mean"],
-                    tempManufactureCommandEx.Rows[i]["parent_pieces_order_max"],
-                    tempManufactureCommandEx.Rows[i]["parent_pieces_order_min"],
-                    tempManufactureCommandEx.Rows[i]["parent_depth"],
-                    tempManufactureCommandEx.Rows[i]["parent_count"],
-                    tempManufactureCommandEx.Rows[i]["end_stock_price"],
-                    tempManufactureCommandEx.Rows[i]["actual_cost"],
-                    tempManufactureCommandEx.Rows[i]["ongoing_same_pieces"],
-                    tempManufactureCommandEx.Rows[i]["ongoing_same_command"],
-                    tempManufactureCommandEx.Rows[i]["ongoing_all_command"],
-                    tempManufactureCommandEx.Rows[i]["ongoing_all_pieces"],
-                    tempManufactureCommandEx.Rows[i]["cost_sin_2_6"],
-                    tempManufactureCommandEx.Rows[i]["start_date"]
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.Index],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.CommandPrice],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.StartMonth],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.NrowTac],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.SumTac],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.MaterialSum],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.MaterialNrow],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentPiecesOrderCount],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentPiecesOrderMean],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentPiecesOrderMax],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentPiecesOrderMin],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentDepth],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ParentCount],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.EndStockPrice],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.ActualCost],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.OngoingSamePieces],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.OngoingSameCommand],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.OngoingAllCommand],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.OngoingAllPieces],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.CostSin26],
+                    tempManufactureCommandEx.Rows[i][ManufactureAttributes.StartDate]
                 );
             }
 
