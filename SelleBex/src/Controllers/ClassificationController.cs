@@ -90,8 +90,7 @@ namespace SelleBex.Controllers
             // Flush is required because ToArray only sees bytes the StreamWriter has already
             // pushed into the stream.
             writer.Flush();
-            var buffer = memStream.ToArray();
-            return buffer;
+            return memStream.ToArray();
         }
     }
 }

@@ -262,15 +262,12 @@ namespace SelleBex.Controllers
                 this.HttpContext.Response.ContentType = ContentType;
 
 
-                var result =
-                    new FileContentResult(
-                        System.IO.File.ReadAllBytes(CombineWithinBase(PathConstants.Models, unique + Zip)),
-                        ContentType)
-                    {
-                        FileDownloadName = ClassifiersResultName
-                    };
-
-                return result;
+                return new FileContentResult(
+                    System.IO.File.ReadAllBytes(CombineWithinBase(PathConstants.Models, unique + Zip)),
+                    ContentType)
+                {
+                    FileDownloadName = ClassifiersResultName
+                };
             }
             catch (Exception e)
             {
@@ -290,10 +287,8 @@ namespace SelleBex.Controllers
 
             // Values are joined with no separator, so different bodies can give the same name;
             // e.g. years 2015,2016,2017,2018 with company A and 5 folds give "2015201620172018A5".
-            var unique = start_year_train + end_year_train + start_year_test +
-                         end_year_test + company + num_of_folds;
-
-            return unique;
+            return start_year_train + end_year_train + start_year_test +
+                   end_year_test + company + num_of_folds;
         }
 
         /// <summary>

@@ -31,16 +31,13 @@ namespace SelleBex.Handlers
 
         public ITransformer LoadModel(MLContext mlContext, string modelPath)
         {
-            ITransformer model;
             // The stream is disposed as soon as Load returns, so the returned transformer must not
             // depend on the stream staying open.
             using (FileStream stream =
                 new FileStream(modelPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                model = mlContext.Model.Load(stream, out _);
+                return mlContext.Model.Load(stream, out _);
             }
-
-            return model;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace SelleBex.Handlers
                 // The string casts require each cell to have been stored as text, as
                 // ArrayToDataTable stores it. Parsing uses the invariant culture, so the decimal
                 // separator is always a dot.
-                var x = new Manufacture
+                data[i] = new Manufacture
                 {
                     index = long.Parse((string) table.Rows[i][ManufactureAttributes.Index],
                         CultureInfo.InvariantCulture.NumberFormat),
@@ -100,8 +100,6 @@ namespace SelleBex.Handlers
                     ongoing_all_pieces = float.Parse((string) table.Rows[i][ManufactureAttributes.OngoingAllPieces],
                         CultureInfo.InvariantCulture.NumberFormat),
                 };
-
-                data[i] = x;
             }
 
             return data;
@@ -118,7 +116,7 @@ namespace SelleBex.Handlers
             {
                 // The same cast and culture rules apply here: cells must hold text, and numbers
                 // use a dot as decimal separator.
-                var x = new Manufacture
+                data[i] = new Manufacture
                 {
                     index = long.Parse((string) table.Rows[i][ManufactureAttributes.Index],
                         CultureInfo.InvariantCulture.NumberFormat),
@@ -161,8 +159,6 @@ namespace SelleBex.Handlers
                     cost_sin_2_6 = float.Parse((string) table.Rows[i][ManufactureAttributes.CostSin26],
                         CultureInfo.InvariantCulture.NumberFormat),
                 };
-
-                data[i] = x;
             }
 
             return data;
