@@ -52,12 +52,12 @@ namespace SelleBex.Controllers
 
                 var openedDataset = dataset.OpenReadStream();
 
-                var priority =
+                var priorities =
                     _classificationService.Call(openedModel, openedDataset);
 
                 // The CSV is built in memory first so that an error surfaces before any response
                 // body is written.
-                var buffer = FillBuffer(priority);
+                var buffer = FillBuffer(priorities);
 
 
                 return new FileStreamResult(new MemoryStream(buffer), new MediaTypeHeaderValue(MediaType))
@@ -76,13 +76,13 @@ namespace SelleBex.Controllers
         /// Produces one "index,priority" line per element after the header; for example, index 17
         /// with priority 2 gives "17,2".
         /// </summary>
-        private byte[] FillBuffer(IEnumerable<ManufacturePriority> arr)
+        private byte[] FillBuffer(IEnumerable<ManufacturePriority> priorities)
         {
             var memStream = new MemoryStream();
             TextWriter writer = new StreamWriter(memStream);
             writer.WriteLine("index,priority");
 
-            foreach (var element in arr)
+            foreach (var element in priorities)
             {
                 writer.WriteLine(element.Index + "," + element.Priority);
             }

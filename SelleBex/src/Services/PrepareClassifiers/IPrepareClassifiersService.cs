@@ -5,6 +5,6 @@ namespace SelleBex.Services.PrepareClassifiers
     /// </summary>
     public interface IPrepareClassifiersService
     {
-        void Call(string company, int numOfFolds, string classifiersPath);
+        void Call(string companyPath, int numOfFolds, string classifiersPath);
     }
 }
